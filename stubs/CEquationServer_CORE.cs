@@ -51,7 +51,7 @@ namespace Garlanix.EquationServer_CORE
 			while (atom != null && SkipSpace(tex, ref pos) && (tex[pos] == '^' || tex[pos] == '_'))
 			{
 				string name = tex[pos++] == '^' ? "msup" : "msub";
-				atom = new XElement(MathNS + name, atom, ParseAtom(tex, ref pos, true) ?? new XElement(MathNS + "mrow"));
+				atom = new XElement(MathNS + name, atom, Argument(tex, ref pos));
 			}
 			return atom;
 		}
@@ -130,16 +130,18 @@ namespace Garlanix.EquationServer_CORE
 		private static string Join(params string[] parts)
 		{
 			var sb = new StringBuilder();
+			string last = "";
 			foreach (string part in parts)
 			{
-				if (sb.Length > 0 && part.Length > 0)
+				if (part.Length == 0) continue;
+				if (last.Length > 0)
 				{
-					string s = sb.ToString();
-					bool word = System.Text.RegularExpressions.Regex.IsMatch(s, @"\\[A-Za-z]+$") && char.IsLetter(part[0]);
-					bool number = (char.IsDigit(s[s.Length - 1]) || s[s.Length - 1] == '.') && char.IsDigit(part[0]);
+					bool word = System.Text.RegularExpressions.Regex.IsMatch(last, @"\\[A-Za-z]+$") && char.IsLetter(part[0]);
+					bool number = (char.IsDigit(last[last.Length - 1]) || last[last.Length - 1] == '.') && char.IsDigit(part[0]);
 					if (word || number) sb.Append(' ');
 				}
 				sb.Append(part);
+				last = part;
 			}
 			return sb.ToString();
 		}
