@@ -110,7 +110,7 @@ namespace Garlanix.EquationServer
 
 		/// <summary>
 		/// Creates the engine by reflection from the assembly held by Singleton. Any failure here
-		/// is swallowed and leaves ServerType or ServerInstance null. The engine constructor
+		/// is swallowed and leaves ServerType null. The engine constructor
 		/// receives four arguments in this order: license string, usage mode (always Runtime here),
 		/// this assembly, and the calling assembly or null.
 		/// </summary>
@@ -146,6 +146,7 @@ namespace Garlanix.EquationServer
 			}
 			catch
 			{
+				ServerType = null;
 			}
 		}//EOF Function
 
@@ -178,9 +179,9 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					// Any failure, engine errors included, is rethrown as a plain Exception
-					// carrying only the message.
-					throw new System.Exception(Exp.Message);
+					// Any failure is rethrown as a plain Exception with the engine's own message,
+					// unwrapped from the reflection wrapper and kept as the inner exception.
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 				// A non-empty error text from the engine becomes an exception even though Invoke
 				// returned normally.
@@ -210,7 +211,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 				if(sError.Length > 0) {throw new System.Exception(sError);}
 			}
@@ -243,7 +244,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 			}
 			return s_out;
@@ -257,7 +258,7 @@ namespace Garlanix.EquationServer
 		{
 			string s_out="";
 			//LOCK//
-			lock(typeof(winFormsEQServer))
+			lock(typeof(EQServer))
 			{
 				try
 				{
@@ -274,7 +275,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 			}
 			return s_out;
@@ -307,7 +308,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 				if(sError.Length > 0) {throw new System.Exception(sError);}
 			}
@@ -341,7 +342,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 				if(sError.Length > 0) {throw new System.Exception(sError);}
 			}
@@ -381,7 +382,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 				if(sError.Length > 0) {throw new System.Exception(sError);}
 			}
@@ -423,7 +424,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 				if(sError.Length > 0) {throw new System.Exception(sError);}
 			}
@@ -454,6 +455,8 @@ namespace Garlanix.EquationServer
 					bmp = new System.Drawing.Bitmap(10, 10);
 					oGR = System.Drawing.Graphics.FromImage(bmp); 
 					fsize = oGR.MeasureString(Text, oFont);
+					oGR.Dispose();
+					bmp.Dispose();
 					// Measured sizes are truncated, e.g. 52.7 by 18.4 becomes 52 by 18. A
 					// dimension below 1 becomes 0, which Bitmap rejects, so the white fallback is
 					// used.
@@ -462,13 +465,18 @@ namespace Garlanix.EquationServer
 					// Cleared first so the background is BackColor rather than the transparent
 					// default.
 					oGR.Clear(BackColor);
-					oGR.DrawString(Text, oFont, new System.Drawing.SolidBrush(ForeColor), 0, 0); 
+					using (System.Drawing.SolidBrush oBrush = new System.Drawing.SolidBrush(ForeColor)) {oGR.DrawString(Text, oFont, oBrush, 0, 0);}
 				}
 				catch
 				{
 					bmp = new System.Drawing.Bitmap(10, 10);
 					oGR = System.Drawing.Graphics.FromImage(bmp); 
 					oGR.Clear(System.Drawing.Color.White); 
+				}
+				finally
+				{
+					if (!(oFont==null)) {oFont.Dispose();}
+					if (!(oGR==null)) {oGR.Dispose();}
 				}
 			}
 			return bmp;

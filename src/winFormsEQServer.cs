@@ -76,7 +76,7 @@ namespace Garlanix.EquationServer
 				try
 				{
 				// Errors from engine creation and from saving the design-time key are both
-				// swallowed by the outer catch.
+				// swallowed by the outer catch. An engine that was not created clears ServerType.
 				ServerInstance = oS4SAssemblyLoader.m_Assembly.CreateInstance("Garlanix.EquationServer_CORE.CEquationServer_CORE", //The case-sensitive name of the type.
 					false,
 					System.Reflection.BindingFlags.CreateInstance,
@@ -120,6 +120,7 @@ namespace Garlanix.EquationServer
 				}
 				catch
 				{
+					if (ServerInstance==null) {ServerType = null;}
 				}
 			}
 		}//EOF Function
@@ -152,8 +153,8 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					// Only the message of the original exception is kept.
-					throw new System.Exception(Exp.Message);
+					// The engine's own error is kept, unwrapped from the reflection wrapper.
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 				// A non-empty error text from the engine is turned into an exception.
 				if(sError.Length > 0) {throw new System.Exception(sError);}
@@ -182,7 +183,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 				if(sError.Length > 0) {throw new System.Exception(sError);}
 			}
@@ -215,7 +216,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 			}
 			return s_out;
@@ -246,7 +247,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 			}
 			return s_out;
@@ -279,7 +280,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 				if(sError.Length > 0) {throw new System.Exception(sError);}
 			}
@@ -313,7 +314,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 				if(sError.Length > 0) {throw new System.Exception(sError);}
 			}
@@ -354,7 +355,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 				if(sError.Length > 0) {throw new System.Exception(sError);}
 			}
@@ -396,7 +397,7 @@ namespace Garlanix.EquationServer
 				}
 				catch(System.Exception Exp)
 				{
-					throw new System.Exception(Exp.Message);
+					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
 				if(sError.Length > 0) {throw new System.Exception(sError);}
 			}
@@ -426,16 +427,23 @@ namespace Garlanix.EquationServer
 					bmp = new System.Drawing.Bitmap(10, 10);
 					oGR = System.Drawing.Graphics.FromImage(bmp); 
 					fsize = oGR.MeasureString(Text, oFont);
+					oGR.Dispose();
+					bmp.Dispose();
 					bmp = new System.Drawing.Bitmap((int)(fsize.Width), (int)(fsize.Height));
 					oGR = System.Drawing.Graphics.FromImage(bmp);
 					oGR.Clear(BackColor);
-					oGR.DrawString(Text, oFont, new System.Drawing.SolidBrush(ForeColor), 0, 0); 
+					using (System.Drawing.SolidBrush oBrush = new System.Drawing.SolidBrush(ForeColor)) {oGR.DrawString(Text, oFont, oBrush, 0, 0);}
 				}
 				catch
 				{
 					bmp = new System.Drawing.Bitmap(10, 10);
 					oGR = System.Drawing.Graphics.FromImage(bmp); 
 					oGR.Clear(System.Drawing.Color.White); 
+				}
+				finally
+				{
+					if (!(oFont==null)) {oFont.Dispose();}
+					if (!(oGR==null)) {oGR.Dispose();}
 				}
 			}
 			return bmp;

@@ -117,6 +117,15 @@ public class EquationServerTests
 	{
 		dynamic server = Server(web);
 		Assert.Equal(Formula, (string)server.MathM2LaTeX((string)server.TeX2MathML(Formula)));
+
+		// Like every engine call, it waits while another call holds its class's lock.
+		var call = new System.Threading.Thread(() => server.MathM2LaTeX(MathML));
+		lock (web ? typeof(EQServer) : typeof(winFormsEQServer))
+		{
+			call.Start();
+			Assert.False(call.Join(200));
+		}
+		call.Join();
 	}
 
 	[Theory, InlineData(true), InlineData(false)]
