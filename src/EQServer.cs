@@ -402,7 +402,7 @@ namespace Garlanix.EquationServer
 		{
 			string sError = "";
 			// Returned unchanged, as 0 by 0, when the engine or its Render method is unavailable.
-			System.Drawing.Size o_out = new System.Drawing.Size(0,0);
+			System.Drawing.Size o_out = System.Drawing.Size.Empty;
 			//LOCK//
 			lock(typeof(EQServer))
 			{
@@ -447,7 +447,7 @@ namespace Garlanix.EquationServer
 			{
 				try
 				{
-					System.Drawing.FontStyle FS = 0;
+					System.Drawing.FontStyle FS = System.Drawing.FontStyle.Regular;
 					if (Bold) {FS = FS | System.Drawing.FontStyle.Bold;}
 					if (Italic) {FS = FS | System.Drawing.FontStyle.Italic;}
 					oFont = new System.Drawing.Font(FontFamily, FontSize, FS);

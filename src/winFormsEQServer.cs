@@ -374,7 +374,7 @@ namespace Garlanix.EquationServer
 		public System.Drawing.Size Render(string MathML, System.Drawing.Graphics g, float FontSize, bool Bold, bool Italic, ref int ImgBaseline)
 		{
 			string sError = "";
-			System.Drawing.Size o_out = new System.Drawing.Size(0,0);
+			System.Drawing.Size o_out = System.Drawing.Size.Empty;
 			//LOCK//
 			lock(typeof(winFormsEQServer))
 			{
@@ -419,8 +419,8 @@ namespace Garlanix.EquationServer
 			{
 				try
 				{
-					// A default FontStyle is Regular. Bold and Italic are added as flags.
-					System.Drawing.FontStyle FS = new System.Drawing.FontStyle();
+					// Bold and Italic are added to Regular as flags.
+					System.Drawing.FontStyle FS = System.Drawing.FontStyle.Regular;
 					if (Bold) {FS = FS | System.Drawing.FontStyle.Bold;}
 					if (Italic) {FS = FS | System.Drawing.FontStyle.Italic;}
 					oFont = new System.Drawing.Font(FontFamily, FontSize, FS);
