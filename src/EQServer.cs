@@ -192,7 +192,6 @@ namespace Garlanix.EquationServer
 		public string ReadJpegCommentBlock(string Filename)
 		{
 			string s_out="";
-			string sError = "";
 			//LOCK//
 			lock(typeof(EQServer))
 			{
@@ -213,7 +212,6 @@ namespace Garlanix.EquationServer
 				{
 					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
-				if(sError.Length > 0) {throw new System.Exception(sError);}
 			}
 			return s_out;
 		}//EOF Function

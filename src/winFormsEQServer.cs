@@ -164,7 +164,6 @@ namespace Garlanix.EquationServer
 		public string ReadJpegCommentBlock(string Filename)
 		{
 			string s_out="";
-			string sError = "";
 			//LOCK//
 			lock(typeof(winFormsEQServer))
 			{
@@ -185,7 +184,6 @@ namespace Garlanix.EquationServer
 				{
 					throw new System.Exception((Exp.InnerException ?? Exp).Message, Exp.InnerException ?? Exp);
 				}
-				if(sError.Length > 0) {throw new System.Exception(sError);}
 			}
 			return s_out;
 		}//EOF Function
