@@ -682,16 +682,16 @@ namespace Licensing
 				//Ok we need ot check the size of the key:
 				if (algorithm.LegalKeySizes.Length > 0)
 				{
-					int MinLogLength = algorithm.LegalKeySizes[0].MinSize; //One byte has 8 bits
-					int MaxLogLength = algorithm.LegalKeySizes[0].MaxSize; 
+					int MinKeySize = algorithm.LegalKeySizes[0].MinSize; //One byte has 8 bits
+					int MaxKeySize = algorithm.LegalKeySizes[0].MaxSize; 
 					int counter=1;	
-					while (key.Length*8< MinLogLength)
+					while (key.Length*8< MinKeySize)
 					{
 						key += counter.ToString();
 						counter++;
 					}
 
-					while (key.Length*8 > MaxLogLength)
+					while (key.Length*8 > MaxKeySize)
 					{
 						key = key.Substring(0,key.Length-1);
 					}
